@@ -1,0 +1,11 @@
+using System;
+
+namespace Common
+{
+    public class ChineseCalendarException : Exception
+    {
+        public ChineseCalendarException(string msg) : base(msg)
+        {
+        }
+    }
+}
