@@ -16,17 +16,16 @@ namespace Common
         static Dictionary<string, string> Zh_tw = Common.lang.Zh_tw.Default;
 
         /// <summary>
-        /// Only "zh-cn" is lower case here, while lookups and file names are lowered, so a file
-        /// named after one of the other built-in languages adds a new entry instead of overriding
-        /// the built-in table.
+        /// Every name is lower case here, as lookups and file names are lowered, so a file named
+        /// after a built-in language overrides that table.
         /// </summary>
         static Dictionary<string, Dictionary<string, string>> LangDict = new Dictionary<string, Dictionary<string, string>>()
         {
             {"zh-cn",Zh_cn},
-            {"Zh-hk",Zh_hk},
-            {"Zh-tw",Zh_tw},
-            {"En-us",En_us},
-            {"Ja-jp",Ja_jp}
+            {"zh-hk",Zh_hk},
+            {"zh-tw",Zh_tw},
+            {"en-us",En_us},
+            {"ja-jp",Ja_jp}
         };
 
         static bool DisableLangFile;
@@ -51,22 +50,23 @@ namespace Common
                 {
                     LoadLang();
                 }
-                // Setting "zh-cn" here makes it the fallback table for unknown languages and for
-                // keys missing from the chosen language.
-                ConfigurationManager.AppSettings["Language"] = "zh-cn";
-                if (!LangDict.ContainsKey(PublicConfig.Language))
+                // "zh-cn" is the fallback table for unknown languages and for keys missing from
+                // the chosen language.
+                string DefaultLang = "zh-cn";
+                string Lang = PublicConfig.Language.Trim().ToLower();
+                if (!LangDict.ContainsKey(Lang))
                 {
-                    MsgData = LangDict[ConfigurationManager.AppSettings["Language"]][Key].Replace(@"\r\n", "\r\n");
+                    MsgData = LangDict[DefaultLang][Key].Replace(@"\r\n", "\r\n");
                     return MsgData;
                 }
-                isDefaultLang = LangDict[PublicConfig.Language].ContainsKey(Key);
+                isDefaultLang = LangDict[Lang].ContainsKey(Key);
                 if (isDefaultLang)
                 {
-                    MsgData = LangDict[PublicConfig.Language][Key].Replace(@"\r\n", "\r\n");
+                    MsgData = LangDict[Lang][Key].Replace(@"\r\n", "\r\n");
                 }
                 else
                 {
-                    MsgData = LangDict[ConfigurationManager.AppSettings["Language"]][Key].Replace(@"\r\n", "\r\n");
+                    MsgData = LangDict[DefaultLang][Key].Replace(@"\r\n", "\r\n");
                 }
             }
             catch
