@@ -20,6 +20,7 @@ namespace Example
 
             var day = new ChineseCalendar(new DateTime(2024, 2, 10));
             Console.WriteLine("2024-02-10: " + day.ChineseDateString + " " + day.GanZhiDateString + " " + day.AnimalString);
+            Console.WriteLine("中国 -> " + PinYinConverter.Get("中国") + ", 北京 -> " + PinYinConverter.GetFirst("北京"));
             Console.WriteLine("MD5(abc) = " + NewC.Get_MD5("abc", false));
             string secret = NewC.Encrypt("hello", "key");
             Console.WriteLine("3DES: " + secret + " -> " + NewC.Decrypt(secret, "key"));

@@ -4,7 +4,7 @@ namespace Common
     using System.Collections.Generic;
     using System.Text;
 
-    public static class PinYinConverter
+    public static partial class PinYinConverter
     {
         private static readonly int[] PinYinCodes;
         private static readonly string[] PinYinNames;
@@ -56,7 +56,7 @@ namespace Common
                 return ch.ToString();
             }
             // Needs at least two bytes back, as bytes[1] is read unconditionally.
-            byte[] bytes = Encoding.GetEncoding("ENCODING_NAME").GetBytes(ch.ToString());
+            byte[] bytes = Encoding.GetEncoding("GB2312").GetBytes(ch.ToString());
             // Folds the two bytes into one negative code, e.g. 0xB0,0xA1 gives 45217 - 65536 =
             // -20319.
             int num = ((bytes[0] * 0x100) + bytes[1]) - 0x10000;
