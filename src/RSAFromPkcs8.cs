@@ -13,7 +13,7 @@ namespace Common
         /// <summary>
         /// 公钥中在解码前需去除的PEM头尾及换行文本
         /// </summary>
-        private static readonly string[] PublicKeyArmor = new string[4];
+        private static readonly string[] PublicKeyArmor = new string[] { "-----BEGIN PUBLIC KEY-----", "-----END PUBLIC KEY-----", "\r", "\n" };
 
         public static string Sign(string content, string privateKey, string input_charset)
         {
