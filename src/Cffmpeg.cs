@@ -124,7 +124,8 @@ namespace Common
                     Process Process = new Process();
                     // The converter is copied under a random file name so that a timeout can kill
                     // this copy by process name without touching any other converter process.
-                    var tfile = PublicConfig.TempDir + "\\GetAudio" + new Random().NextDouble() + ".exe";
+                    var tfile = PublicConfig.TempDir + "GetAudio" + new Random().NextDouble() + ".exe";
+                    NewC.CheckDownloadDir(tfile);
                     File.Copy(PublicConfig.FFMPEGFilePath, tfile);
                     Thread.Sleep(1000);
                     Process.StartInfo.FileName = tfile;
@@ -211,7 +212,8 @@ namespace Common
                 // "a.flv.mp4". Only the source is removed.
                 string rs = FlvFilePath + ".mp4";//返回修复的文件--如果地址不同修复后删除原文件
                 Process Process = new Process();
-                var tfile = PublicConfig.TempDir + "\\GetAudio" + new Random().NextDouble() + ".exe";
+                var tfile = PublicConfig.TempDir + "GetAudio" + new Random().NextDouble() + ".exe";
+                NewC.CheckDownloadDir(tfile);
                 File.Copy(PublicConfig.FFMPEGFilePath, tfile);
                 Thread.Sleep(1000);
                 Process.StartInfo.FileName = tfile;

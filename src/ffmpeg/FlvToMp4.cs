@@ -90,8 +90,14 @@ namespace Common.ffmpeg
                 thread.IsBackground = true;
                 thread.Start();
 
-                // This blocks only this background thread until the converter exits.
+                // This blocks only this background thread until the converter exits, then until
+                // its last progress line has been read.
                 process.WaitForExit();
+                thread.Join();
+                if (process.ExitCode != 0)
+                {
+                    throw new Exception("ffmpeg 退出码：" + process.ExitCode);
+                }
                 process.Close();
 
                 // 压缩完成后删除原视频
@@ -111,13 +117,18 @@ namespace Common.ffmpeg
         /// </summary>
         private void timeRead()
         {
-            // The loop runs until delFromFile or the error handler sets isComplete.
+            // The loop runs until the stream ends, or until delFromFile or the error handler sets
+            // isComplete.
             while (!isComplete)
             {
                 try
                 {
                     string line = process.StandardError.ReadLine();//StandardError
-                    MatchCollection match = Regex.Matches(line.ToLower(), @"Duration: (\d+:\d+:\d+\.\d+),+");
+                    if (line == null)
+                    {
+                        break;
+                    }
+                    MatchCollection match = Regex.Matches(line.ToLower(), @"duration: (\d+:\d+:\d+\.\d+),+");
                     if (match.Count > 0)
                     {
                         duration = TimeSpan2Long(match[0].Groups[1].Value);
@@ -125,7 +136,7 @@ namespace Common.ffmpeg
                     match = Regex.Matches(line.ToLower(), @"time=(\d+:\d+:\d+\.+\d+)");
                     if (match.Count > 0)
                     {
-                        long timeNow = TimeSpan2Long(match[0].Groups[2].Value);
+                        long timeNow = TimeSpan2Long(match[0].Groups[1].Value);
                         // Float division with a zero duration yields infinity or NaN rather than
                         // throwing.
                         progress = (float)timeNow / (float)duration * 100;
@@ -138,8 +149,8 @@ namespace Common.ffmpeg
                     }
                 }
                 catch { }
-                // Exceptions are swallowed, including a null line once the stream ends. The sleep
-                // keeps the loop from spinning at full speed.
+                // The loop ends with the stream. The sleep keeps the loop from spinning at full
+                // speed.
                 Thread.Sleep(10);
             }
         }
@@ -176,12 +187,8 @@ namespace Common.ffmpeg
         /// <returns></returns>
         private long TimeSpan2Long(string str)
         {
-            DateTime dt;
-            // A fixed date is prefixed so Convert.ToDateTime parses the time-of-day text.
-            str = "2001-01-01 " + str;
-            dt = Convert.ToDateTime(str);
-
-            return NewC.ConvertDateTimeInt(dt.AddHours(8));
+            // Rounded to whole seconds, so a last frame at 00:00:02.97 counts as 3.
+            return (long)Math.Round(TimeSpan.Parse(str).TotalSeconds);
         }
     }
 }

@@ -92,6 +92,7 @@ namespace Common.ffmpeg
                 thr.Start();
 
                 process.WaitForExit();
+                thr.Join();
                 process.Close();
                 finish();
             }
@@ -110,14 +111,17 @@ namespace Common.ffmpeg
         private void doFFmpegProgress()
         {
 
-            // The loop runs until finish or the error path sets isComplete. Once the stream ends,
-            // ReadLine returns null, ToLower throws, and the empty catch swallows it, so the loop
-            // keeps polling every 10 ms.
+            // The loop runs until the stream ends (ReadLine returns null), or until finish or the
+            // error path sets isComplete.
             while (!isComplete)
             {
                 try
                 {
                     string input = process.StandardError.ReadLine();
+                    if (input == null)
+                    {
+                        break;
+                    }
 
 
                     // FFmpeg prints "Duration:" once in the input header, and "time=" appears on
@@ -184,11 +188,8 @@ namespace Common.ffmpeg
 
         private long GetTimeForString(string s)
         {
-            s = "1970-01-01 " + s;
-            DateTime d = Convert.ToDateTime(s);
-            long _time = 0;
-            _time = NewC.ConvertDateTimeInt(d.AddHours(8));
-            return _time;
+            // 00:08:20.04 --> 500，按整秒四舍五入
+            return (long)Math.Round(TimeSpan.Parse(s).TotalSeconds);
         }
     }
 }

@@ -83,6 +83,11 @@ namespace Common.ffmpeg
                 t.IsBackground = true;
                 t.Start();
                 ffmpeg.WaitForExit();
+                t.Join();
+                if (ffmpeg.ExitCode != 0)
+                {
+                    throw new Exception("ffmpeg 退出码：" + ffmpeg.ExitCode);
+                }
                 ffmpeg.Close();
 
                 // Runs a second FFmpeg call on the same Process object after Close(), to probe the
@@ -117,14 +122,16 @@ namespace Common.ffmpeg
             long totalPrint;
             bool matched;
 
-            // Runs until Exec sets isComplete. Once the stream ends, ReadLine returns null and
-            // ToLower throws; the empty catch swallows this and the loop keeps polling every 10
-            // ms.
+            // Runs until the stream ends (ReadLine returns null) or Exec sets isComplete.
             while (!this.isComplete)
             {
                 try
                 {
                     readLine = ffmpeg.StandardError.ReadLine();
+                    if (readLine == null)
+                    {
+                        break;
+                    }
                     // The header's "Duration: hh:mm:ss" line sets the source length. Fractional
                     // seconds are not captured.
                     mc = Regex.Matches(readLine.ToLower(), @"duration:\s(\d\d:\d\d:\d\d)");
@@ -142,7 +149,7 @@ namespace Common.ffmpeg
                     matched = (mc.Count) > 0;
                     while (matched)
                     {
-                        totalPrint = ConvertToSecond(mc[0].Groups[2].Value);
+                        totalPrint = ConvertToSecond(mc[0].Groups[1].Value);
                         this.progress = ((float)totalPrint / (float)this.duration) * 100.0f;
                         this.progressStr = String.Format("{0} / {1} ({2}%)", totalPrint, this.duration, this.progress.ToString("0.00"));
 
@@ -206,12 +213,8 @@ namespace Common.ffmpeg
 
         private long ConvertToSecond(string s)
         {
-            DateTime residue;
-            // The prefix turns the bare hh:mm:ss text into a full date-time string that
-            // Convert.ToDateTime can parse.
-            s = "1963-09-20 " + s;
-            residue = Convert.ToDateTime(s);
-            return Common.NewC.ConvertDateTimeInt(residue.AddHours(8));
+            // hh:mm:ss --> 秒，例如 00:08:20 --> 500
+            return (long)TimeSpan.Parse(s).TotalSeconds;
         }
         #endregion
     }

@@ -178,9 +178,14 @@ namespace Common.ffmpeg
                 thrdProgress.IsBackground = true;
                 thrdProgress.Start();
 
-                // WaitForExit returns once the process ends; DealFile then runs even if the
-                // converter failed, because the exit code is not checked.
+                // WaitForExit returns once the process ends; a converter that failed is reported as
+                // an error, and DealFile runs only after a clean exit.
                 ffmpegProcess.WaitForExit();
+                thrdProgress.Join();
+                if (ffmpegProcess.ExitCode != 0)
+                {
+                    throw new Exception("ffmpeg 退出码：" + ffmpegProcess.ExitCode);
+                }
                 ffmpegProcess.Close();
 
                 DealFile();
@@ -219,6 +224,11 @@ namespace Common.ffmpeg
                 thrdProgress.Start();
 
                 ffmpegProcess.WaitForExit();
+                thrdProgress.Join();
+                if (ffmpegProcess.ExitCode != 0)
+                {
+                    throw new Exception("ffmpeg 退出码：" + ffmpegProcess.ExitCode);
+                }
                 ffmpegProcess.Close();
 
                 DealFile();
@@ -240,11 +250,15 @@ namespace Common.ffmpeg
             {
                 try
                 {
-                    // ReadLine returns null once the stream ends, so line.ToLower() throws and the
-                    // loop keeps polling every 10 ms until isComplete is set.
+                    // The loop ends with the stream, when ReadLine returns null, or once
+                    // isComplete is set.
                     string line = ffmpegProcess.StandardError.ReadLine();
+                    if (line == null)
+                    {
+                        break;
+                    }
 
-                    MatchCollection output_mc = Regex.Matches(line.ToLower(), @"\s+size=\s*(.+?)kb");
+                    MatchCollection output_mc = Regex.Matches(line.ToLower(), @"\s+l?size=\s*(.+?)kb");
 
                     if (output_mc.Count == 0)
                     {
