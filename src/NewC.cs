@@ -109,6 +109,7 @@ namespace Common
                 }
             }
             IRestResponse response = client.Execute(request);
+            if (response.ErrorException != null) throw response.ErrorException;
             string content = response.Content;
             return content;
         }
@@ -143,6 +144,7 @@ namespace Common
             }
             request.AddParameter("application/x-www-form-urlencoded", PostData, ParameterType.RequestBody);
             IRestResponse response = client.Execute(request);
+            if (response.ErrorException != null) throw response.ErrorException;
             string content = response.Content;
             return content;
         }
@@ -1153,6 +1155,7 @@ namespace Common
             client.ReadWriteTimeout = 15000;
             client.Timeout = 15000;
             string absPath = PublicConfig.TempDir + "/img/" + PublicConfig.Random.ToString();
+            CheckDownloadDir(absPath);
             RestRequest request;
             request = new RestRequest(Method.GET);
 
