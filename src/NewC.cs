@@ -296,7 +296,7 @@ namespace Common
 
                 FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(FilePath);
 
-                temp2 = fileVersionInfo.FileMajorPart + "." + fileVersionInfo.FileMinorPart;
+                temp2 = fileVersionInfo.FileMajorPart.ToString() + fileVersionInfo.FileMinorPart;
                 return Convert.ToInt32(temp2);
             }
             catch
@@ -485,7 +485,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ToGB2312(string str)
         {
-            MatchCollection matches = Regex.Matches(str, "%(u[a-fA-F0-9]{4}|[a-fA-F0-9]{2})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            MatchCollection matches = Regex.Matches(str, "%u([a-fA-F0-9]{2})([a-fA-F0-9]{2})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             byte[] bytes = new byte[2];
             foreach (Match match in matches)
             {
