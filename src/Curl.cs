@@ -131,16 +131,16 @@ namespace Common
                     if (!p.WaitForExit(MaxDownTime))
                     {
                         NewC.SetLog(_av, _p, _type, "第" + (i + 1) + "次下载超时，尝试下一次");
-                        p.Close();
                         i++;
                     }
                     try
                     {
-                        // Kill throws if the process has already exited or been closed; the empty
-                        // catch lets both cases fall through to the size check.
+                        // Kill ends a curl that timed out; it throws if the process has already
+                        // exited, and the empty catch lets that case fall through to the size check.
                         p.Kill();
                     }
                     catch { }
+                    p.Close();
                     t = new FileInfo(FilePath);
                     //一般情况下
                     if (t.Exists == true && t.Length - 1 == lsize)

@@ -94,7 +94,7 @@ namespace Common
             {
                 try
                 {
-                    string[] Item_Array = Cookie_Array[i].Split('=');
+                    string[] Item_Array = Cookie_Array[i].Split(new char[] { '=' }, 2);
                     if (Item_Array[0].Contains("Domain"))
                     {
 
@@ -135,7 +135,7 @@ namespace Common
             {
                 try
                 {
-                    string[] Item_Array = Cookie_Array[i].Split('=');
+                    string[] Item_Array = Cookie_Array[i].Split(new char[] { '=' }, 2);
                     request.AddCookie(Item_Array[0].Trim().ToString(), Item_Array[1].Trim().ToString());
                 }
                 catch

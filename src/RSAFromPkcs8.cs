@@ -37,7 +37,7 @@ namespace Common
 
         public static String EncryptData(String resData, string publicKey, string input_charset)
         {
-            byte[] data = Encoding.ASCII.GetBytes(resData);
+            byte[] data = Encoding.GetEncoding(input_charset).GetBytes(resData);
             return RsaEncrypt(data, publicKey, input_charset);
         }
 

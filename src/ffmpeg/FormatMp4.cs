@@ -146,7 +146,7 @@ namespace Common.ffmpeg
                         //计算百分比
                         progress = ((float)pos / (float)duration) * 100;
 
-                        progressStr = string.Format("{0}%  {1}/{2}", pos, duration, progress.ToString("f4"));
+                        progressStr = string.Format("{0}%  {1}/{2}", progress.ToString("f4"), pos, duration);
 
                         if (Matches[0].ToString().Contains("time=00:29:16"))
                         {

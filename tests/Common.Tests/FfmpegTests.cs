@@ -136,6 +136,7 @@ namespace Common.Tests
             Assert.True(TestEnv.WaitFor(() => job.isExit || job.isError));
             Assert.False(job.isError, job.errStr);
             Assert.Equal(100f, job.progress);
+            Assert.Equal("100.0000%  3/3", job.progressStr);
             Assert.False(File.Exists(clip + ".tmp"));
             Assert.InRange(Duration(clip), 2.8, 3.2);
             Assert.Throws<FileNotFoundException>(() => new Common.ffmpeg.FormatMp4(dir + "none.mp4"));

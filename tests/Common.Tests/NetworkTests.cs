@@ -84,6 +84,9 @@ namespace Common.Tests
                     case "/png":
                         body = Png();
                         break;
+                    case "/slow":
+                        Thread.Sleep(1000);
+                        goto case "/file";
                     case "/file":
                         Interlocked.Increment(ref FileRequests);
                         body = FileBytes;
@@ -137,7 +140,8 @@ namespace Common.Tests
         [Fact]
         public void GetAndPost()
         {
-            Assert.Equal("cookies=SESSDATA=abc; uid=7", NewC.GET_HTTP(server.Url + "echo", "SESSDATA=abc; uid=7"));
+            Assert.Equal("cookies=token=YWJjZA==; uid=7", NewC.GET_HTTP(server.Url + "echo", "token=YWJjZA==; uid=7"));
+            Assert.Equal("cookies=token=YWJjZA==", NewC.POST_HTTP(server.Url + "echo", "a=1", "token=YWJjZA==", false));
             Assert.Equal("a=1&b=%E4%B8%AD", NewC.POST_HTTP(server.Url + "post", "a=1&b=%E4%B8%AD", "", false));
             string closed = "http://127.0.0.1:" + LocalServer.FreePort() + "/echo";
             Assert.Equal("", NewC.GET_HTTP(closed, "", false));
@@ -204,6 +208,25 @@ namespace Common.Tests
             int before = server.FileRequests;
             Assert.True(Curl.DownFile(server.Url + "file", part, new long[] { 1000, 1999 }, 1, 1, 0, out used));
             Assert.Equal(before, server.FileRequests);
+        }
+
+        [Fact]
+        public void CurlTimeoutEndsCurl()
+        {
+            Directory.CreateDirectory(dir);
+            // With DLength 0 every wait for curl times out at once; the server answers after a
+            // second, so only a curl left running could write a part file.
+            PublicConfig.DLength = 0;
+            try
+            {
+                Curl.DownFile(server.Url + "slow", dir + "2_1_0_part", new long[] { 0, 999 }, 2, 1, 0, out _);
+            }
+            finally
+            {
+                PublicConfig.DLength = 10;
+            }
+            Thread.Sleep(2000);
+            Assert.Empty(Directory.GetFiles(dir));
         }
 
         [Fact]

@@ -62,9 +62,9 @@ namespace Common.Tests
         [Fact]
         public void EncryptThenDecrypt()
         {
-            string secret = RSAFromPkcs8.EncryptData("hello rsa", publicKeyPem, "utf-8");
+            string secret = RSAFromPkcs8.EncryptData("秘密 message", publicKeyPem, "utf-8");
             Assert.Equal(128, Convert.FromBase64String(secret).Length);
-            Assert.Equal("hello rsa", RSAFromPkcs8.DecryptData(secret, privateKey, "utf-8"));
+            Assert.Equal("秘密 message", RSAFromPkcs8.DecryptData(secret, privateKey, "utf-8"));
         }
 
         [Fact]
