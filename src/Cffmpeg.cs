@@ -49,10 +49,23 @@ namespace Common
                     WindowsMediaPlayerProcess.Start();
                     if (!WindowsMediaPlayerProcess.WaitForExit(WaitForExitMill))
                     {
+                        // The merge that ran out of time is ended before the next try writes the
+                        // same target.
+                        WindowsMediaPlayerProcess.Kill();
+                        WindowsMediaPlayerProcess.WaitForExit();
+                        WindowsMediaPlayerProcess.Close();
+                        File.Delete(aa);
                         WaitForExitMill = WaitForExitMill + 600;
                         continue;
                     }
+                    var exitCode = WindowsMediaPlayerProcess.ExitCode;
                     WindowsMediaPlayerProcess.Close();
+                    File.Delete(aa);
+                    if (exitCode != 0)
+                    {
+                        // A failed merge keeps its segments.
+                        return false;
+                    }
                     break;
                 }
                 if (delFiles)
@@ -69,8 +82,7 @@ namespace Common
                         { }
                     }
                 }
-                // True only means the converter exited within the wait. Its exit code is never
-                // read.
+                // True means the converter exited within the wait with exit code 0.
                 return true;
             }
             catch
@@ -145,8 +157,20 @@ namespace Common
                         // The process name is the copy's file name without ".exe", which is the
                         // name GetProcessesByName matches.
                         KillProcessByName(Path.GetFileNameWithoutExtension(tfile));
+                        Process.WaitForExit();
+                        Process.Close();
+                        // The partial output would make the next try (-n) stop at once; it goes,
+                        // and so does this try's copy of the converter.
+                        File.Delete(ToFilesPath);
+                        try
+                        {
+                            File.Delete(tfile);
+                        }
+                        catch
+                        { }
                         continue;
                     }
+                    var exitCode = Process.ExitCode;
                     Process.Close();
                     try
                     {
@@ -155,7 +179,7 @@ namespace Common
                     catch
                     { }
 
-                    return true;
+                    return exitCode == 0;
                 }
             }
             catch
@@ -186,7 +210,13 @@ namespace Common
                 Process.Start();
                 // Unlike MerGer and GetAudio, this waits with no time limit.
                 Process.WaitForExit();
+                var exitCode = Process.ExitCode;
                 Process.Close();
+                if (exitCode != 0)
+                {
+                    // A failed conversion leaves the original in place.
+                    return;
+                }
                 Thread.Sleep(2000);
                 File.Delete(FilePath);
                 Thread.Sleep(1000);
@@ -224,6 +254,7 @@ namespace Common
                 Process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 Process.Start();
                 Process.WaitForExit();
+                var exitCode = Process.ExitCode;
                 Process.Close();
                 Thread.Sleep(2000);
                 try
@@ -232,7 +263,11 @@ namespace Common
                 }
                 catch
                 { }
-                File.Delete(FlvFilePath);
+                // The source is removed only when the conversion succeeded.
+                if (exitCode == 0)
+                {
+                    File.Delete(FlvFilePath);
+                }
             }
             catch
             {

@@ -93,11 +93,27 @@ namespace Common.ffmpeg
 
                 process.WaitForExit();
                 thr.Join();
+                if (process.ExitCode != 0)
+                {
+                    throw new Exception("ffmpeg 退出码：" + process.ExitCode);
+                }
                 process.Close();
                 finish();
             }
             catch (Exception ex)
             {
+                // The source goes back to its own name, in place of any partial output.
+                try
+                {
+                    if (File.Exists(restoreFilepath))
+                    {
+                        File.Delete(jzxFile);
+                        File.Move(restoreFilepath, jzxFile);
+                    }
+                }
+                catch
+                {
+                }
                 // Setting isComplete ends the progress loop. isExit stays false, so callers can
                 // tell an exception apart from a normal finish.
                 isComplete = isError = true;

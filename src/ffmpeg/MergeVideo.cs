@@ -61,9 +61,8 @@ namespace Common.ffmpeg
             fileListName = _fromFilePath;
             saveFilePath = _saveFilePath;
             length = _length;
-            // No separator is inserted between the directory and PublicConfig.Random, so the temp
-            // file ends up beside the folder rather than inside it.
-            tempFilePath = Path.GetDirectoryName(saveFilePath) + PublicConfig.Random + "_temp" + Path.GetExtension(saveFilePath);
+            // The temp file sits in the same folder as the target.
+            tempFilePath = Path.Combine(Path.GetDirectoryName(saveFilePath), PublicConfig.Random + "_temp" + Path.GetExtension(saveFilePath));
         }
 
         /// <summary>

@@ -36,6 +36,12 @@ namespace Common.Tests
             return path;
         }
 
+        /// <summary>A Matroska clip under an .mp4 name: its PCM audio does not fit mp4 or mp3, so ffmpeg fails.</summary>
+        string PcmClip(string name)
+        {
+            return Clip(name, "-c:v libx264 -c:a pcm_s16le -f matroska");
+        }
+
         static double Duration(string path)
         {
             return double.Parse(Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + path + "\""), CultureInfo.InvariantCulture);
@@ -67,6 +73,10 @@ namespace Common.Tests
             Assert.InRange(Duration(dir + "out/joined.mp4"), 5.8, 6.2);
             Assert.False(File.Exists(parts[0]));
 
+            var failing = new List<string> { PcmClip("c.mp4") };
+            Assert.False(Cffmpeg.MerGer(failing, dir + "out/failed.mp4", 0, true));
+            Assert.True(File.Exists(failing[0]));
+
             string ffmpeg = PublicConfig.FFMPEGFilePath;
             PublicConfig.FFMPEGFilePath = dir + "no-ffmpeg";
             try
@@ -86,6 +96,7 @@ namespace Common.Tests
             Assert.True(Cffmpeg.GetAudio(clip, dir + "audio/song.mp3", new FileInfo(clip).Length));
             Assert.Equal("audio", Streams(dir + "audio/song.mp3"));
             Assert.InRange(Duration(dir + "audio/song.mp3"), 2.8, 3.2);
+            Assert.False(Cffmpeg.GetAudio(PcmClip("pcm.mp4"), dir + "audio/pcm.mp3", 0));
         }
 
         [Fact]
@@ -96,6 +107,11 @@ namespace Common.Tests
             Cffmpeg.FormatMp4(clip);
             Assert.True(TopBoxes(clip).IndexOf("moov") < TopBoxes(clip).IndexOf("mdat"));
             Assert.False(File.Exists(clip + ".mp4"));
+
+            string pcm = PcmClip("pcm.mp4");
+            long length = new FileInfo(pcm).Length;
+            Cffmpeg.FormatMp4(pcm);
+            Assert.Equal(length, new FileInfo(pcm).Length);
         }
 
         [Fact]
@@ -105,6 +121,10 @@ namespace Common.Tests
             Cffmpeg.FlvToMp4(flv);
             Assert.False(File.Exists(flv));
             Assert.Equal("video,audio", Streams(flv + ".mp4"));
+
+            string pcm = PcmClip("pcm.flv");
+            Cffmpeg.FlvToMp4(pcm);
+            Assert.True(File.Exists(pcm));
         }
 
         [Fact]
@@ -140,6 +160,15 @@ namespace Common.Tests
             Assert.False(File.Exists(clip + ".tmp"));
             Assert.InRange(Duration(clip), 2.8, 3.2);
             Assert.Throws<FileNotFoundException>(() => new Common.ffmpeg.FormatMp4(dir + "none.mp4"));
+
+            string pcm = PcmClip("pcm.mp4");
+            long length = new FileInfo(pcm).Length;
+            var failing = new Common.ffmpeg.FormatMp4(pcm);
+            failing.Start();
+            Assert.True(TestEnv.WaitFor(() => failing.isComplete));
+            Assert.True(failing.isError);
+            Assert.Equal(length, new FileInfo(pcm).Length);
+            Assert.False(File.Exists(pcm + ".tmp"));
         }
 
         [Fact]
