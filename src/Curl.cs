@@ -165,11 +165,10 @@ namespace Common
                         {
                             foreach (FileInfo fi in new FileInfo(FilePath).Directory.GetFiles())
                             {
-                                // This match uses Length == Range[1]-Range[0], which is one byte
-                                // less than the completeness check above, so a copied file does
-                                // not pass that check on the next pass.
+                                // A complete part has the same length as in the checks above; once
+                                // it is copied into place the part is done.
                                 if (fi.Name.StartsWith(string.Format("{0}_{1}_{2}_", _av, _p, _type))
-                                    && fi.Length == Range[1] - Range[0])
+                                    && fi.Length - 1 == lsize)
                                 {
                                     try
                                     {
@@ -180,12 +179,17 @@ namespace Common
                                     {
                                         throw new Exception("下载重试次数过多，自动修正文件名失败");
                                     }
+                                    return true;
                                 }
                             }
                         }
 
                         //文件不存在----没办法了
-                        string _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
+                        string _outTempFileName;
+                        lock (r)
+                        {
+                            _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
+                        }
                         outTempFileName = _outTempFileName;
                         FilePath = _outTempFileName;
 
@@ -202,7 +206,11 @@ namespace Common
                     // Any failure in a pass, including the one thrown when the copy fails,
                     // switches to a new random temp file and keeps retrying.
                     FileInfo t = new FileInfo(FilePath);
-                    string _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
+                    string _outTempFileName;
+                    lock (r)
+                    {
+                        _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
+                    }
                     outTempFileName = _outTempFileName;
                     FilePath = _outTempFileName;
                     //如果文件不完整则继续下载

@@ -53,11 +53,14 @@ namespace Common
             {
                 // The file is read only while the list is empty, so entries in memory are never
                 // overwritten by it.
-                if (downList.Count == 0)
+                lock (should_run)
                 {
-                    LoadDownList();
+                    if (downList.Count == 0)
+                    {
+                        LoadDownList();
+                    }
+                    return downList;
                 }
-                return downList;
             }
         }
 
@@ -113,10 +116,10 @@ namespace Common
                 {
                     downList.Add(Info);
                 }
+                // Saved under the lock, so no other thread changes the list while it is
+                // serialized.
+                SaveDownList();
             }
-            // Saves outside the lock; another thread may change the list while it is being
-            // serialized.
-            SaveDownList();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

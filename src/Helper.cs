@@ -54,6 +54,7 @@ namespace Common
                 // Blocks until the converter exits, so the caller resumes only after conversion
                 // has finished or failed.
                 p.WaitForExit();
+                p.Close();
             }
             catch { }
         }

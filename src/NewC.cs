@@ -448,17 +448,20 @@ namespace Common
                     using (HttpWebResponse webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                     {
                         //创建本地文件写入流
-                        Stream Inputstream = webResponse.GetResponseStream();
-                        System.IO.FileStream fs = new System.IO.FileStream(FilePath + ".down", File.Exists(FilePath + ".down") ? FileMode.Append : FileMode.Create);
-                        byte[] bArr = new byte[1024 * 10];
-                        int size = Inputstream.Read(bArr, 0, bArr.Length);
-                        while (size > 0)
+                        // The request asks for the whole file, so each try starts a new .down file.
+                        using (Stream Inputstream = webResponse.GetResponseStream())
+                        using (System.IO.FileStream fs = new System.IO.FileStream(FilePath + ".down", FileMode.Create))
                         {
-                            fs.Write(bArr, 0, size);
-                            size = Inputstream.Read(bArr, 0, bArr.Length);
+                            byte[] bArr = new byte[1024 * 10];
+                            int size = Inputstream.Read(bArr, 0, bArr.Length);
+                            while (size > 0)
+                            {
+                                fs.Write(bArr, 0, size);
+                                size = Inputstream.Read(bArr, 0, bArr.Length);
+                            }
+                            fs.Close();
+                            Inputstream.Close();
                         }
-                        fs.Close();
-                        Inputstream.Close();
                         webResponse.Close();
                         httpWebRequest.Abort();
                     }
@@ -670,6 +673,11 @@ namespace Common
                 Name = Name.Replace(strArrRegPattern, "");
             }
             string str = HttpUtility.HtmlDecode(Name);
+            // 解码出来的字符也要过滤
+            foreach (string strArrRegPattern in arrRegPattern)
+            {
+                str = str.Replace(strArrRegPattern, "");
+            }
             return str;
         }
 
@@ -996,6 +1004,7 @@ namespace Common
             {
                 IntPtr ptr = bitmap.GetHbitmap();
                 ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(ptr);
                 return imageSource;
             }
             catch
@@ -1016,6 +1025,7 @@ namespace Common
             Bitmap bitmap = System.Drawing.Image.FromFile(filePath) as Bitmap;
             IntPtr ptr = bitmap.GetHbitmap();
             ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(ptr);
             bitmap.Dispose();
             if (delFile)
             {
@@ -1027,6 +1037,11 @@ namespace Common
             }
             return imageSource;
         }
+        /// <summary>
+        /// 释放GetHbitmap得到的GDI位图
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion Bitmap转为ImageSource
 
         /// <summary>
@@ -1126,11 +1141,13 @@ namespace Common
                             g.FillEllipse(brush, new System.Drawing.Rectangle(System.Drawing.Point.Empty, val));
                         }
                     }
+                    imgPhoto.Dispose();
                     return bitmap;
                 }
                 else
                 {
                     var bitmap = new System.Drawing.Bitmap(ms);
+                    imgPhoto.Dispose();
                     return bitmap;
                 }
             }
@@ -1189,10 +1206,13 @@ namespace Common
                     }
                 }
                 bitmap.Save(absPath);
+                bitmap.Dispose();
+                imgPhoto.Dispose();
                 return absPath;
             }
 
             imgPhoto.Save(absPath);
+            imgPhoto.Dispose();
             return absPath;
         }
 
@@ -1279,7 +1299,7 @@ namespace Common
         {
             try
             {
-                string str = Process.GetCurrentProcess().ProcessName + ".config";
+                string str = Process.GetCurrentProcess().ProcessName + ".exe";
                 RegistryKey oRegistryKey = Microsoft.Win32.Registry.CurrentUser;
                 RegistryKey f = oRegistryKey.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (f != null)

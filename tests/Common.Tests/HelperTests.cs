@@ -61,7 +61,7 @@ namespace Common.Tests
         [Fact]
         public void FileNamesAndPaths()
         {
-            Assert.Equal("abcdef<g", NewC.FormatFileName("a?b|c\\d/e:f* <>\"&amp;&lt;g"));
+            Assert.Equal("abcdefg", NewC.FormatFileName("a?b|c\\d/e:f* <>\"&amp;&lt;g"));
             Assert.Equal("视频 第一集", NewC.GetFileName(new BiliPInfo { Name = "视频", PName = "第一集", P = 1 }));
             Assert.Equal("2.合集", NewC.GetFileName(new BiliPInfo { Name = "合集", PName = "合", P = 2 }));
             Assert.Equal("视频 第一集", NewC.GetFileName(1, "视频", "第一集"));
@@ -187,11 +187,14 @@ namespace Common.Tests
                 Assert.Equal("\"" + System.Windows.Forms.Application.ExecutablePath + "\" \"%1\"", command.GetValue(""));
             }
             const string emulation = @"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(emulation).Close();
+            using (RegistryKey created = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(emulation))
+            {
+                created.DeleteValue(Process.GetCurrentProcess().ProcessName + ".exe", false);
+            }
             NewC.SetIEVer();
             using (RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(emulation))
             {
-                Assert.Equal(9999, key.GetValue(Process.GetCurrentProcess().ProcessName + ".config"));
+                Assert.Equal(9999, key.GetValue(Process.GetCurrentProcess().ProcessName + ".exe"));
             }
         }
 

@@ -164,6 +164,11 @@ namespace Common.Tests
             NewC.DownFile(server.Url + "file", dir + "d/file.bin");
             Assert.Equal(LocalServer.FileBytes, File.ReadAllBytes(dir + "d/file.bin"));
             Assert.False(File.Exists(dir + "d/file.bin.down"));
+
+            // A partial file left by an earlier try is not kept in front of the new download.
+            File.WriteAllText(dir + "d/again.bin.down", "partial");
+            NewC.DownFile(server.Url + "file", dir + "d/again.bin");
+            Assert.Equal(LocalServer.FileBytes, File.ReadAllBytes(dir + "d/again.bin"));
         }
 
         [Fact]
@@ -208,6 +213,20 @@ namespace Common.Tests
             int before = server.FileRequests;
             Assert.True(Curl.DownFile(server.Url + "file", part, new long[] { 1000, 1999 }, 1, 1, 0, out used));
             Assert.Equal(before, server.FileRequests);
+
+            // /echo ignores the range, so every pass fails; from the fourth on, forced mode takes
+            // a complete part of the same job from the folder.
+            File.Copy(part, dir + "3_1_0_done");
+            PublicConfig.ForcedEnabled = true;
+            try
+            {
+                Assert.True(Curl.DownFile(server.Url + "echo", dir + "3_1_0_part", new long[] { 1000, 1999 }, 3, 1, 0, out used));
+            }
+            finally
+            {
+                PublicConfig.ForcedEnabled = false;
+            }
+            Assert.Equal(File.ReadAllBytes(part), File.ReadAllBytes(used));
         }
 
         [Fact]
