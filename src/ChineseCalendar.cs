@@ -793,7 +793,8 @@ namespace Common
         {
             get
             {
-                TimeSpan timeSpan = this.Date - ChineseConstellationReferDay;
+                // Whole days from the reference day, which has index 0.
+                TimeSpan timeSpan = this.Date - ChineseConstellationReferDay.Date;
                 int offset = timeSpan.Days;
                 // C# `%` keeps the sign of the dividend, so dates before the reference day give
                 // -27 to -1. Adding 28 maps those onto the same cycle, so -1 becomes index 27.

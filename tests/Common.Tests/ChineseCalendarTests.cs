@@ -50,6 +50,9 @@ namespace Common.Tests
             Assert.Equal("甲辰年丙寅月甲辰日", day.GanZhiDateString);
             Assert.Equal("龙", day.AnimalString);
             Assert.Equal("水瓶座", day.Constellation);
+            Assert.Equal("角木蛟", new ChineseCalendar(new DateTime(2012, 7, 19)).ChineseConstellation);
+            Assert.Equal("亢金龙", new ChineseCalendar(new DateTime(2012, 7, 20)).ChineseConstellation);
+            Assert.Equal("轸水蚓", new ChineseCalendar(new DateTime(2012, 7, 18)).ChineseConstellation);
             Assert.Equal("立春", new ChineseCalendar(new DateTime(2024, 2, 4)).ChineseTwentyFourDay);
             Assert.Equal("", day.ChineseTwentyFourDay);
         }

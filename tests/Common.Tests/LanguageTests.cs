@@ -16,6 +16,11 @@ namespace Common.Tests
             Assert.Equal("ja-jp", TestEnv.LoadedLanguage);
             PublicConfig.Language = "en-us";
             Assert.Equal("{0} No.{1}", Language.GetMsg("HistroyKeyFormat"));
+            PublicConfig.Language = "ja-jp";
+            Assert.Equal("下", Language.GetMsg("Down"));
+            Assert.Equal("ログ", Language.GetMsg("Log"));
+            Assert.Equal("テンキー", Language.GetMsg("Numpad"));
+            Assert.Equal("ブール作成", Language.GetMsg("Boolean create"));
             PublicConfig.Language = "zh-cn";
             Assert.Equal("{0}（编号{1}）", Language.GetMsg("HistroyKeyFormat"));
         }
