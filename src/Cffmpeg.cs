@@ -214,7 +214,9 @@ namespace Common
                 Process.Close();
                 if (exitCode != 0)
                 {
-                    // A failed conversion leaves the original in place.
+                    // A failed conversion leaves the original in place and drops its partial
+                    // output, so that a later call can write it again.
+                    File.Delete(rs);
                     return;
                 }
                 Thread.Sleep(2000);

@@ -112,6 +112,7 @@ namespace Common.Tests
             long length = new FileInfo(pcm).Length;
             Cffmpeg.FormatMp4(pcm);
             Assert.Equal(length, new FileInfo(pcm).Length);
+            Assert.False(File.Exists(pcm + ".mp4"));
         }
 
         [Fact]
