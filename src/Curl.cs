@@ -15,6 +15,15 @@ namespace Common
         static readonly string curlPrePath = PublicConfig.CurlPath;
         static Random r = new Random();
 
+        static double NextRandom()
+        {
+            // Random is not thread-safe, and several download threads share this one.
+            lock (r)
+            {
+                return r.NextDouble();
+            }
+        }
+
         static string Quote(string value)
         {
             // Wraps the value in double quotes for the curl command line. Embedded quotes become
@@ -185,11 +194,7 @@ namespace Common
                         }
 
                         //文件不存在----没办法了
-                        string _outTempFileName;
-                        lock (r)
-                        {
-                            _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
-                        }
+                        string _outTempFileName = t.DirectoryName + "/" + NextRandom().ToString() + "_";
                         outTempFileName = _outTempFileName;
                         FilePath = _outTempFileName;
 
@@ -206,11 +211,7 @@ namespace Common
                     // Any failure in a pass, including the one thrown when the copy fails,
                     // switches to a new random temp file and keeps retrying.
                     FileInfo t = new FileInfo(FilePath);
-                    string _outTempFileName;
-                    lock (r)
-                    {
-                        _outTempFileName = t.DirectoryName + "/" + r.NextDouble().ToString() + "_";
-                    }
+                    string _outTempFileName = t.DirectoryName + "/" + NextRandom().ToString() + "_";
                     outTempFileName = _outTempFileName;
                     FilePath = _outTempFileName;
                     //如果文件不完整则继续下载

@@ -459,8 +459,6 @@ namespace Common
                                 fs.Write(bArr, 0, size);
                                 size = Inputstream.Read(bArr, 0, bArr.Length);
                             }
-                            fs.Close();
-                            Inputstream.Close();
                         }
                         webResponse.Close();
                         httpWebRequest.Abort();
