@@ -33,34 +33,34 @@ namespace Common
                 else WaitForExitMill = 100000;
                 while (true)
                 {
-                    var aa = PublicConfig.TempDir + "\\" + new Random().NextDouble();
-                    NewC.CheckDownloadDir(aa);
-                    File.WriteAllText(aa, GetJoinFilesStr(Files));
-                    Process WindowsMediaPlayerProcess = new Process();
-                    WindowsMediaPlayerProcess.StartInfo.FileName = PublicConfig.FFMPEGFilePath;
-                    WindowsMediaPlayerProcess.StartInfo.ErrorDialog = false;
+                    var listFile = PublicConfig.TempDir + "\\" + new Random().NextDouble();
+                    NewC.CheckDownloadDir(listFile);
+                    File.WriteAllText(listFile, GetJoinFilesStr(Files));
+                    Process process = new Process();
+                    process.StartInfo.FileName = PublicConfig.FFMPEGFilePath;
+                    process.StartInfo.ErrorDialog = false;
                     // The concat list holds absolute paths, which the demuxer accepts only with
                     // -safe 0. -y overwrites the target, -c copy joins without re-encoding, and
                     // -sn drops subtitle streams.
-                    WindowsMediaPlayerProcess.StartInfo.Arguments = string.Format("-f concat -safe 0 -y -i \"{0}\" -c copy -sn \"{1}\"", aa, ToFilesPath);
-                    WindowsMediaPlayerProcess.StartInfo.UseShellExecute = true;
-                    WindowsMediaPlayerProcess.StartInfo.CreateNoWindow = false;
-                    WindowsMediaPlayerProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    WindowsMediaPlayerProcess.Start();
-                    if (!WindowsMediaPlayerProcess.WaitForExit(WaitForExitMill))
+                    process.StartInfo.Arguments = string.Format("-f concat -safe 0 -y -i \"{0}\" -c copy -sn \"{1}\"", listFile, ToFilesPath);
+                    process.StartInfo.UseShellExecute = true;
+                    process.StartInfo.CreateNoWindow = false;
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Start();
+                    if (!process.WaitForExit(WaitForExitMill))
                     {
                         // The merge that ran out of time is ended before the next try writes the
                         // same target.
-                        WindowsMediaPlayerProcess.Kill();
-                        WindowsMediaPlayerProcess.WaitForExit();
-                        WindowsMediaPlayerProcess.Close();
-                        File.Delete(aa);
+                        process.Kill();
+                        process.WaitForExit();
+                        process.Close();
+                        File.Delete(listFile);
                         WaitForExitMill = WaitForExitMill + 600;
                         continue;
                     }
-                    var exitCode = WindowsMediaPlayerProcess.ExitCode;
-                    WindowsMediaPlayerProcess.Close();
-                    File.Delete(aa);
+                    var exitCode = process.ExitCode;
+                    process.Close();
+                    File.Delete(listFile);
                     if (exitCode != 0)
                     {
                         // A failed merge keeps its segments.
@@ -88,9 +88,6 @@ namespace Common
             catch
             {
                 return false;
-            }
-            finally
-            {
             }
         }
 
