@@ -62,33 +62,29 @@ namespace Common
            int _av, double _p, int _type, out string outTempFileName, string newCurlPath = "")
         {
             string Referer;
-            int val;
-            bool speedModeFlag;
-            bool m3u8Flag;
+            int limitRate;
             int MaxDownTime;
 
             outTempFileName = FilePath;
 
             Referer = "http://pan.baidu.com";
-            m3u8Flag = Url.Contains(".m3u8");
-            if (m3u8Flag)
+            if (Url.Contains(".m3u8"))
             {
                 Referer = "pan.baidu.com";
             }
 
-            speedModeFlag = PublicConfig.speedMode;
-            if (speedModeFlag)
+            if (PublicConfig.speedMode)
             {
                 // MaxSpeed is taken as KB/s and split into bytes/s per thread; e.g. MaxSpeed 1000
                 // with 4 threads gives 1000*1024/5 = 204800. With MaxSpeed 0 the value is 0, which
                 // curl treats as no limit.
-                val = (int)((float)PublicConfig.MaxSpeed * 1024f / (PublicConfig.MaxDownThreadNum + 1));
+                limitRate = (int)(PublicConfig.MaxSpeed * 1024f / (PublicConfig.MaxDownThreadNum + 1));
             }
             else
             {
                 // With several tasks running, the limit is also divided by the number of tasks;
                 // e.g. 1000 KB/s, 4 threads, 2 tasks gives 1024000/9 = 113777.
-                val = (int)((float)PublicConfig.MaxSpeed * 1024f /
+                limitRate = (int)(PublicConfig.MaxSpeed * 1024f /
                     (PublicConfig.MaxDownThreadNum * PublicConfig.NowTask + 1));
             }
             int i = 0;
@@ -116,7 +112,7 @@ namespace Common
                     }
 
                     string args = string.Format("-s --keepalive-time 30 --limit-rate {0} -e {1} -o {2} -r {3}-{4} {5}",
-                        val,
+                        limitRate,
                         Referer,
                         Quote(FilePath),
                         Range[0],
@@ -163,7 +159,7 @@ namespace Common
 
                     // Falls back to a direct ranged HTTP request into the same file, overwriting
                     // whatever curl left there.
-                    ModeAdd(Url, Range, FilePath, MaxDownTime, _av, _p, _type);
+                    DownRange(Url, Range, FilePath, MaxDownTime, _av, _p, _type);
 
                     t = new FileInfo(FilePath);
                     if (t.Length - 1 != lsize)
@@ -194,9 +190,8 @@ namespace Common
                         }
 
                         //文件不存在----没办法了
-                        string _outTempFileName = t.DirectoryName + "/" + NextRandom().ToString() + "_";
-                        outTempFileName = _outTempFileName;
-                        FilePath = _outTempFileName;
+                        FilePath = t.DirectoryName + "/" + NextRandom().ToString() + "_";
+                        outTempFileName = FilePath;
 
                         //换个角度下载吧--！
                         NewC.SetLog(_av, _p, _type, "放弃下载，使用" + FilePath + ",为第" + (i + 1) + "次尝试");
@@ -211,9 +206,8 @@ namespace Common
                     // Any failure in a pass, including the one thrown when the copy fails,
                     // switches to a new random temp file and keeps retrying.
                     FileInfo t = new FileInfo(FilePath);
-                    string _outTempFileName = t.DirectoryName + "/" + NextRandom().ToString() + "_";
-                    outTempFileName = _outTempFileName;
-                    FilePath = _outTempFileName;
+                    FilePath = t.DirectoryName + "/" + NextRandom().ToString() + "_";
+                    outTempFileName = FilePath;
                     //如果文件不完整则继续下载
                     //换个角度下载吧--！
                     NewC.SetLog(_av, _p, _type, "异常：" + e.ToString() + "放弃下载，使用" + FilePath + ",为第" + (i + 1) + "次尝试");
@@ -228,7 +222,7 @@ namespace Common
         /// decides success by checking the file length.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void ModeAdd(string Url, long[] Range, string FilePath, int MaxDownTime, int _av, double _p, int _type)
+        static void DownRange(string Url, long[] Range, string FilePath, int MaxDownTime, int _av, double _p, int _type)
         {
             {
                 try
@@ -253,13 +247,13 @@ namespace Common
 
                             // FileMode.Create truncates any partial file, so each fallback starts
                             // from an empty file.
-                            using (FileStream BufSteam = new FileStream(FilePath, FileMode.Create))
+                            using (FileStream fileStream = new FileStream(FilePath, FileMode.Create))
                             {
                                 // 从响应流中读取内容
                                 int length = responseStream.Read(buffer, 0, bufSize);
                                 while (length > 0)
                                 {
-                                    BufSteam.Write(buffer, 0, length);
+                                    fileStream.Write(buffer, 0, length);
                                     length = responseStream.Read(buffer, 0, bufSize);
                                 }
                             }
