@@ -79,13 +79,12 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string HttpYuque1(string url, string cookie)
         {
-            RestClient client = null;
             Uri uri = new Uri(url);
             string urlhost = uri.Scheme + "://" + uri.Host;
             RestRequest request = new RestRequest(Method.GET);
             request.AddHeader("cache-control", "no-cache");
             request.AddHeader("Referer", urlhost);
-            client = new RestClient(url);
+            RestClient client = new RestClient(url);
             client.UserAgent = PublicConfig.HTTP_UserAgent;
             client.ReadWriteTimeout = 15000;
             client.Timeout = 15000;
@@ -95,13 +94,9 @@ namespace Common
                 try
                 {
                     string[] Item_Array = Cookie_Array[i].Split(new char[] { '=' }, 2);
-                    if (Item_Array[0].Contains("Domain"))
+                    if (!Item_Array[0].Contains("Domain"))
                     {
-
-                    }
-                    else
-                    {
-                        request.AddCookie(Item_Array[0].Trim().ToString(), Item_Array[1].Trim().ToString());
+                        request.AddCookie(Item_Array[0].Trim(), Item_Array[1].Trim());
                     }
                 }
                 catch
@@ -110,8 +105,7 @@ namespace Common
             }
             IRestResponse response = client.Execute(request);
             if (response.ErrorException != null) throw response.ErrorException;
-            string content = response.Content;
-            return content;
+            return response.Content;
         }
 
         /// <summary>
@@ -124,10 +118,8 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string POST(string url, string PostData, string cookie)
         {
-            RestClient client = null;
-            client = new RestClient(url);
-            RestRequest request;
-            request = new RestRequest(Method.POST);
+            RestClient client = new RestClient(url);
+            RestRequest request = new RestRequest(Method.POST);
             request.AddHeader("content-type", "application/x-www-form-urlencoded");
             request.AddHeader("cache-control", "no-cache");
             string[] Cookie_Array = cookie.Split(';');
@@ -136,7 +128,7 @@ namespace Common
                 try
                 {
                     string[] Item_Array = Cookie_Array[i].Split(new char[] { '=' }, 2);
-                    request.AddCookie(Item_Array[0].Trim().ToString(), Item_Array[1].Trim().ToString());
+                    request.AddCookie(Item_Array[0].Trim(), Item_Array[1].Trim());
                 }
                 catch
                 {
@@ -145,8 +137,7 @@ namespace Common
             request.AddParameter("application/x-www-form-urlencoded", PostData, ParameterType.RequestBody);
             IRestResponse response = client.Execute(request);
             if (response.ErrorException != null) throw response.ErrorException;
-            string content = response.Content;
-            return content;
+            return response.Content;
         }
 
         /// <summary>
@@ -163,18 +154,16 @@ namespace Common
         {
             try
             {
-                bool tou_empty = tou == string.Empty;
                 string z;
-                if (tou_empty)
+                if (tou == string.Empty)
                 {
                     tou = "~%¥#@!~";
                 }
-                bool wei_empty = wei == string.Empty;
-                if (wei_empty)
+                if (wei == string.Empty)
                 {
                     wei = "@!#¥%~!@";
                 }
-                shuju = $"{"~%¥#@!~"}{shuju}{"@!#¥%~!@"}";
+                shuju = "~%¥#@!~" + shuju + "@!#¥%~!@";
                 if (pd)
                 {
                     z = shuju.Substring(shuju.IndexOf(tou), shuju.Length - shuju.IndexOf(tou));
@@ -215,17 +204,15 @@ namespace Common
         {
             try
             {
-                bool tou_empty = tou == string.Empty;
-                if (tou_empty)
+                if (tou == string.Empty)
                 {
                     tou = "~%¥#@!~";
                 }
-                bool wei_empty = wei == string.Empty;
-                if (wei_empty)
+                if (wei == string.Empty)
                 {
                     wei = "@!#¥%~!@";
                 }
-                shuju = $"{"~%¥#@!~"}{shuju}{"@!#¥%~!@"}";
+                shuju = "~%¥#@!~" + shuju + "@!#¥%~!@";
                 string str;
                 if (pd)
                 {
@@ -246,7 +233,7 @@ namespace Common
                     }
                 }
 
-                return (str.Replace("@!#¥%~!@", "").Replace("~%¥#@!~", ""));
+                return str.Replace("@!#¥%~!@", "").Replace("~%¥#@!~", "");
             }
             catch
             {
@@ -290,14 +277,12 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetVer(string FilePath)
         {
-            string temp2;
             try
             {
 
                 FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(FilePath);
 
-                temp2 = fileVersionInfo.FileMajorPart.ToString() + fileVersionInfo.FileMinorPart;
-                return Convert.ToInt32(temp2);
+                return Convert.ToInt32(fileVersionInfo.FileMajorPart.ToString() + fileVersionInfo.FileMinorPart);
             }
             catch
             {
@@ -339,11 +324,11 @@ namespace Common
             if (code)
             {
 
-                return (MD5Hash(str)).ToUpper().Substring(8, 16);
+                return MD5Hash(str).ToUpper().Substring(8, 16);
             }
             else
             {
-                return (MD5Hash(str)).ToUpper();
+                return MD5Hash(str).ToUpper();
             }
         }
         /// <summary>
@@ -362,9 +347,7 @@ namespace Common
                 md5Str = md5Str + retVal[i].ToString("x2");
             }
 
-            string returnString = md5Str;
-
-            return returnString;
+            return md5Str;
         }
 
         //杀死进程
@@ -379,8 +362,7 @@ namespace Common
 
                 try
                 {
-                    bool s = aprocess.ProcessName.ToLower().Contains(Name.ToLower());
-                    if (s)
+                    if (aprocess.ProcessName.ToLower().Contains(Name.ToLower()))
                     {
                         aprocess.Kill();
                     }
@@ -395,23 +377,22 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetLog(int Av, double P, int Type, string Data)
         {
-            string LogData;
+            string logFile;
             while (!PublicVar.IsExit)
             {
                 try
                 {
                     string AppPath = System.Windows.Forms.Application.StartupPath + "\\Log";
-                    bool s13 = Directory.Exists(AppPath);
-                    if (s13)
+                    if (Directory.Exists(AppPath))
                     {
-                        LogData = (string)AppPath + string.Format("\\日志-AV{0}-Type{1}-P{2}.txt", Av, Type, P);
+                        logFile = AppPath + string.Format("\\日志-AV{0}-Type{1}-P{2}.txt", Av, Type, P);
                     }
                     else
                     {
                         Directory.CreateDirectory(AppPath);
-                        LogData = (string)AppPath + string.Format("\\日志-AV{0}-Type{1}-P{2}.txt", Av, Type, P);
+                        logFile = AppPath + string.Format("\\日志-AV{0}-Type{1}-P{2}.txt", Av, Type, P);
                     }
-                    File.AppendAllText(LogData, "==================================================================================" + "\r" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ":" + Data);
+                    File.AppendAllText(logFile, "==================================================================================" + "\r" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ":" + Data);
                     return;
                 }
                 catch
@@ -494,8 +475,7 @@ namespace Common
                 bytes[1] = (byte)int.Parse(match.Groups[1].Value, System.Globalization.NumberStyles.HexNumber);
                 str = str.Replace(match.ToString(), Encoding.Unicode.GetString(bytes));
             }
-            string returnStr = str.Replace(@"\", "");
-            return returnStr;
+            return str.Replace(@"\", "");
         }
         #endregion
 
@@ -560,8 +540,7 @@ namespace Common
             TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
             des.Key = MakeMD5(key);
             des.Mode = CipherMode.ECB;
-            TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = des;
-            return tripleDESCryptoServiceProvider.CreateEncryptor().TransformFinalBlock(original, 0, original.Length);
+            return des.CreateEncryptor().TransformFinalBlock(original, 0, original.Length);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -570,8 +549,7 @@ namespace Common
             TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
             des.Key = MakeMD5(key);
             des.Mode = CipherMode.ECB;
-            TripleDESCryptoServiceProvider tripleDESCryptoServiceProvider = des;
-            return tripleDESCryptoServiceProvider.CreateDecryptor().TransformFinalBlock(encrypted, 0, encrypted.Length);
+            return des.CreateDecryptor().TransformFinalBlock(encrypted, 0, encrypted.Length);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -692,8 +670,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFilePath(double P, string Name, string PName, int Av, string Extension, string dirPath = "")
         {
-            bool s = Regex.IsMatch(PName, "av(.*?)是哪一天");
-            if (s)
+            if (Regex.IsMatch(PName, "av(.*?)是哪一天"))
             {
                 PName = "";
             }
@@ -706,8 +683,7 @@ namespace Common
             }
             if (dirPath != null)
             {
-                bool s2 = dirPath.Contains(Name);
-                if (s2)
+                if (dirPath.Contains(Name))
                 {
                     Name = "";
                 }
@@ -833,11 +809,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int Get_Rand_Int(int Start_Int, int End_Int)
         {
-            Random SeedObjectA;
-
-            Guid guid = Guid.NewGuid();
-
-            SeedObjectA = new Random(guid.GetHashCode());
+            Random SeedObjectA = new Random(Guid.NewGuid().GetHashCode());
             return SeedObjectA.Next(Start_Int, End_Int);
         }
 
@@ -877,8 +849,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFileName(double P, string Name, string PName)
         {
-            bool br = Name.Contains(PName);
-            if (br)
+            if (Name.Contains(PName))
             {
                 if (Name.StartsWith(P + "."))
                 {
@@ -902,7 +873,7 @@ namespace Common
         /// <param name="Pinfo"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetTempFilePath(BiliPInfo Pinfo) => $"{PublicConfig.TempDir}{Pinfo.Av}_{Pinfo.P}_{Pinfo.Cid}.xml.{Pinfo.Type.ToString().ToLower()}";
+        public static string GetTempFilePath(BiliPInfo Pinfo) => $"{PublicConfig.TempDir}{Pinfo.Av}_{Pinfo.P}_{Pinfo.Cid}.xml.{Pinfo.Type.ToLower()}";
         #region
         /// <summary>
         /// 预设直辖市
@@ -913,38 +884,25 @@ namespace Common
         public static string GetProvinces(string name)
         {
             string result;
-            bool br = name.Contains("北京");
-            if (br)
+            if (name.Contains("北京"))
             {
                 result = PinYinConverter.Get("北京");
             }
+            else if (name.Contains("上海"))
+            {
+                result = PinYinConverter.Get("上海");
+            }
+            else if (name.Contains("天津"))
+            {
+                result = PinYinConverter.Get("天津");
+            }
+            else if (name.Contains("重庆"))
+            {
+                result = PinYinConverter.Get("重庆");
+            }
             else
             {
-                bool s12 = name.Contains("上海");
-                if (s12)
-                {
-                    result = PinYinConverter.Get("上海");
-                }
-                else
-                {
-                    bool s13 = name.Contains("天津");
-                    if (s13)
-                    {
-                        result = PinYinConverter.Get("天津");
-                    }
-                    else
-                    {
-                        bool s14 = name.Contains("重庆");
-                        if (s14)
-                        {
-                            result = PinYinConverter.Get("重庆");
-                        }
-                        else
-                        {
-                            result = "";
-                        }
-                    }
-                }
+                result = "";
             }
             return result;
         }
@@ -1100,13 +1058,11 @@ namespace Common
             {
 
 
-                RestClient client = null;
-                client = new RestClient(Url);
+                RestClient client = new RestClient(Url);
                 client.UserAgent = PublicConfig.HTTP_UserAgent;
                 client.ReadWriteTimeout = 15000;
                 client.Timeout = 15000;
-                RestRequest request;
-                request = new RestRequest(Method.GET);
+                RestRequest request = new RestRequest(Method.GET);
                 request.AddHeader("Referer", "https://www.bilibili.com");
 
                 IRestResponse response = client.Execute(request);
@@ -1164,15 +1120,13 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFileImage(string Url, bool CutEllipse = false)
         {
-            RestClient client = null;
-            client = new RestClient(Url);
+            RestClient client = new RestClient(Url);
             client.UserAgent = PublicConfig.HTTP_UserAgent;
             client.ReadWriteTimeout = 15000;
             client.Timeout = 15000;
             string absPath = PublicConfig.TempDir + "/img/" + PublicConfig.Random.ToString();
             CheckDownloadDir(absPath);
-            RestRequest request;
-            request = new RestRequest(Method.GET);
+            RestRequest request = new RestRequest(Method.GET);
 
             IRestResponse response = client.Execute(request);
 
@@ -1231,8 +1185,7 @@ namespace Common
 
             foreach (DriveInfo drive in drives)
             {
-                bool s = drive.Name == str_HardDiskName;
-                if (s)
+                if (drive.Name == str_HardDiskName)
                 {
                     totalSize = drive.TotalSize;
                 }
@@ -1256,8 +1209,7 @@ namespace Common
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives)
             {
-                bool s = drive.Name == str_HardDiskName;
-                if (s)
+                if (drive.Name == str_HardDiskName)
                 {
                     freeSpace = drive.TotalFreeSpace;
                 }
@@ -1276,8 +1228,7 @@ namespace Common
             {
                 var file = new FileInfo(filePath);
 
-                var isExist = file.Directory.Exists;
-                if (!isExist)
+                if (!file.Directory.Exists)
                 {
                     file.Directory.Create();
                 }
