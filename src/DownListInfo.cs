@@ -23,8 +23,7 @@ namespace Common
             // later change saves again.
             try
             {
-                string tempValue = JsonToDictionary.ObjectToJSON(downList);
-                File.WriteAllText(PublicConfig.DownInfoPath, tempValue, System.Text.Encoding.UTF8);
+                File.WriteAllText(PublicConfig.DownInfoPath, JsonToDictionary.ObjectToJSON(downList), System.Text.Encoding.UTF8);
             }
             catch
             {
@@ -37,12 +36,12 @@ namespace Common
         /// </summary>
         public static bool Start;
 
-        private static readonly object should_run;
+        private static readonly object downListLock;
 
         static DownListInfo()
         {
             Start = false;
-            should_run = new object();
+            downListLock = new object();
             downList = new List<JJDownInfo>();
         }
 
@@ -53,7 +52,7 @@ namespace Common
             {
                 // The file is read only while the list is empty, so entries in memory are never
                 // overwritten by it.
-                lock (should_run)
+                lock (downListLock)
                 {
                     if (downList.Count == 0)
                     {
@@ -77,8 +76,7 @@ namespace Common
             try
             {
                 // With no file the current list is kept, so an empty queue reloads on every read.
-                bool flag = File.Exists(PublicConfig.DownInfoPath);
-                if (flag)
+                if (File.Exists(PublicConfig.DownInfoPath))
                 {
                     downList = JsonToDictionary.JSONToObject<List<JJDownInfo>>(File.ReadAllText(PublicConfig.DownInfoPath, Encoding.UTF8));
                     // A file holding JSON null would otherwise leave the list null and break later
@@ -102,7 +100,7 @@ namespace Common
             {
                 return;
             }
-            lock (should_run)
+            lock (downListLock)
             {
                 // Entries match when their Pinfo serializes to the same JSON, not by reference;
                 // the new Info replaces the first match, so duplicates never grow for equal
@@ -129,7 +127,7 @@ namespace Common
             {
                 return;
             }
-            lock (should_run)
+            lock (downListLock)
             {
                 try
                 {

@@ -23,11 +23,7 @@ namespace Common
                 // The key combines category and number through a format taken from the message
                 // table, so the same pair always maps to the same entry.
                 string Key = string.Format(Common.Language.GetMsg("HistroyKeyFormat"), Type, Av);
-                string DelKey;
-                bool isExits = PublicVar.Histroy.ContainsKey(Key);
-                bool isExits2;
-                bool isDel;
-                if (!isExits)
+                if (!PublicVar.Histroy.ContainsKey(Key))
                 {
                     PublicVar.Histroy.Add(Key, Value);
                 }
@@ -37,14 +33,11 @@ namespace Common
                 }
                 // Removing every copy of the key before inserting it at the front keeps each key
                 // once in the list, with the newest at index 0.
-                isDel = PublicVar.HistroyList.Remove(Key);
-                while (isDel)
+                while (PublicVar.HistroyList.Remove(Key))
                 {
-                    isDel = PublicVar.HistroyList.Remove(Key);
                 }
                 PublicVar.HistroyList.Insert(0, Key);
-                isExits2 = PublicVar.HistroyList.Contains(Value);
-                if (isExits2)
+                if (PublicVar.HistroyList.Contains(Value))
                 {
                     PublicVar.HistroyList.Remove(Value);
                 }
@@ -54,7 +47,7 @@ namespace Common
                 {
                     // The last element is the oldest key; it is removed from both the list and the
                     // dictionary so the two stay matched.
-                    DelKey = PublicVar.HistroyList[PublicVar.HistroyList.Count - 1];
+                    string DelKey = PublicVar.HistroyList[PublicVar.HistroyList.Count - 1];
                     PublicVar.HistroyList.Remove(DelKey);
                     PublicVar.Histroy.Remove(DelKey);
                 }

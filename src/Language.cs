@@ -28,25 +28,23 @@ namespace Common
             {"ja-jp",Ja_jp}
         };
 
-        static bool DisableLangFile;
+        static bool NeedLoadLangFile;
         /// <summary>
         /// Starting true makes the first GetMsg call load the language folder; LoadLang clears the
         /// flag so loading happens only once.
         /// </summary>
         static Language()
         {
-            DisableLangFile = true;
+            NeedLoadLangFile = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetMsg(string Key)
         {
-            bool isDefaultLang;
             string MsgData;
             try
             {
-                bool r = DisableLangFile;
-                if (r)
+                if (NeedLoadLangFile)
                 {
                     LoadLang();
                 }
@@ -59,8 +57,7 @@ namespace Common
                     MsgData = LangDict[DefaultLang][Key].Replace(@"\r\n", "\r\n");
                     return MsgData;
                 }
-                isDefaultLang = LangDict[Lang].ContainsKey(Key);
-                if (isDefaultLang)
+                if (LangDict[Lang].ContainsKey(Key))
                 {
                     MsgData = LangDict[Lang][Key].Replace(@"\r\n", "\r\n");
                 }
@@ -83,7 +80,7 @@ namespace Common
         {
             try
             {
-                DisableLangFile = false;
+                NeedLoadLangFile = false;
                 if (File.Exists(PublicConfig.LanguageSaveFile))
                 {
                     // A saved language choice in this file replaces the configured language before
