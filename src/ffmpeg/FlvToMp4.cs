@@ -108,7 +108,7 @@ namespace Common.ffmpeg
                 // An error also sets isComplete, so the progress loop stops and delFromFile
                 // returns without deleting the source.
                 isComplete = isError = true;
-                errStr = e.Message.ToString();
+                errStr = e.Message;
             }
         }
 
@@ -140,7 +140,7 @@ namespace Common.ffmpeg
                         // Float division with a zero duration yields infinity or NaN rather than
                         // throwing.
                         progress = (float)timeNow / (float)duration * 100;
-                        progressStr = (string.Format(@"已经处理了{0}秒 总长{1}秒 {2}%", timeNow, duration, progress.ToString("0.00")));
+                        progressStr = string.Format(@"已经处理了{0}秒 总长{1}秒 {2}%", timeNow, duration, progress.ToString("0.00"));
 
                         if (match[0].ToString().Contains("END_MARKER_PLACEHOLDER"))
                         {

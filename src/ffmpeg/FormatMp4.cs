@@ -22,7 +22,7 @@ namespace Common.ffmpeg
 
 
         private string restoreFilepath = "";
-        private string jzxFile = "";
+        private string outputFilepath = "";
         private string ffmpegFilepath = PublicConfig.FFMPEGFilePath;
         private long duration = 0;
         private Process process = new Process();
@@ -49,7 +49,7 @@ namespace Common.ffmpeg
             File.Move(_fromFilePath, tempFilepath);
 
             restoreFilepath = tempFilepath;
-            jzxFile = _fromFilePath;
+            outputFilepath = _fromFilePath;
         }
 
         private string GetCopyTextByList(List<string> nlist)
@@ -75,13 +75,13 @@ namespace Common.ffmpeg
 
         private void run()
         {
-            NewC.CheckDownloadDir(jzxFile);
+            NewC.CheckDownloadDir(outputFilepath);
             try
             {
                 process.StartInfo.FileName = ffmpegFilepath;
                 // -c copy only remuxes the streams into the MP4 container without re-encoding, so
                 // progress usually moves quickly.
-                process.StartInfo.Arguments = string.Format("-i \"{0}\" -c copy \"{1}\"", restoreFilepath, jzxFile);
+                process.StartInfo.Arguments = string.Format("-i \"{0}\" -c copy \"{1}\"", restoreFilepath, outputFilepath);
                 process.StartInfo.UseShellExecute = false;//不用启动外部shell
                 process.StartInfo.CreateNoWindow = true;//不显示dos窗口
                 process.StartInfo.RedirectStandardError = true;//输出程序运行信息
@@ -107,8 +107,8 @@ namespace Common.ffmpeg
                 {
                     if (File.Exists(restoreFilepath))
                     {
-                        File.Delete(jzxFile);
-                        File.Move(restoreFilepath, jzxFile);
+                        File.Delete(outputFilepath);
+                        File.Move(restoreFilepath, outputFilepath);
                     }
                 }
                 catch
@@ -117,7 +117,7 @@ namespace Common.ffmpeg
                 // Setting isComplete ends the progress loop. isExit stays false, so callers can
                 // tell an exception apart from a normal finish.
                 isComplete = isError = true;
-                errStr = ex.Message.ToString();
+                errStr = ex.Message;
             }
         }
 
@@ -188,9 +188,9 @@ namespace Common.ffmpeg
 
             // If FFmpeg produced no output file, the original is moved back. Otherwise the .tmp
             // copy is deleted and the new file is kept.
-            if (!File.Exists(jzxFile))
+            if (!File.Exists(outputFilepath))
             {
-                File.Move(restoreFilepath, jzxFile);
+                File.Move(restoreFilepath, outputFilepath);
             }
 
             if (File.Exists(restoreFilepath))

@@ -62,7 +62,7 @@ namespace Common.ffmpeg
         // 執行作業
         private void Exec()
         {
-            long totalPrint;
+            long outputDuration;
             NewC.CheckDownloadDir(this.saveFilePath);
             try
             {
@@ -92,11 +92,11 @@ namespace Common.ffmpeg
 
                 // Runs a second FFmpeg call on the same Process object after Close(), to probe the
                 // finished file's length.
-                if (!CheckOutputDuration(out totalPrint))
+                if (!CheckOutputDuration(out outputDuration))
                 {
                     // Placeholder {0} receives the source length and {1} the output length, both
                     // in seconds.
-                    errStr = Language.GetMsg("106838").Replace("{0}", duration.ToString()).Replace("{1}", totalPrint.ToString());
+                    errStr = Language.GetMsg("106838").Replace("{0}", duration.ToString()).Replace("{1}", outputDuration.ToString());
                     this.isError = true;
                     this.isComplete = true;
                     return;
@@ -111,7 +111,7 @@ namespace Common.ffmpeg
             {
                 this.isError = true;
                 this.isComplete = true;
-                this.errStr = e.Message.ToString();
+                this.errStr = e.Message;
             }
         }
 
@@ -119,8 +119,7 @@ namespace Common.ffmpeg
         {
             string readLine;
             MatchCollection mc;
-            long totalPrint;
-            bool matched;
+            long timeNow;
 
             // Runs until the stream ends (ReadLine returns null) or Exec sets isComplete.
             while (!this.isComplete)
@@ -137,23 +136,16 @@ namespace Common.ffmpeg
                     mc = Regex.Matches(readLine.ToLower(), @"duration:\s(\d\d:\d\d:\d\d)");
 
 
-                    matched = mc.Count > 0;
-                    // Acts as an if: the body always breaks after one pass.
-                    while (matched)
+                    if (mc.Count > 0)
                     {
-
                         this.duration = ConvertToSecond(mc[0].Groups[1].Value);
-                        break;
                     }
                     mc = Regex.Matches(readLine.ToLower(), @"time=(\d\d:\d\d:\d\d)");
-                    matched = (mc.Count) > 0;
-                    while (matched)
+                    if (mc.Count > 0)
                     {
-                        totalPrint = ConvertToSecond(mc[0].Groups[1].Value);
-                        this.progress = ((float)totalPrint / (float)this.duration) * 100.0f;
-                        this.progressStr = String.Format("{0} / {1} ({2}%)", totalPrint, this.duration, this.progress.ToString("0.00"));
-
-                        break;
+                        timeNow = ConvertToSecond(mc[0].Groups[1].Value);
+                        this.progress = ((float)timeNow / (float)this.duration) * 100.0f;
+                        this.progressStr = String.Format("{0} / {1} ({2}%)", timeNow, this.duration, this.progress.ToString("0.00"));
                     }
                 }
                 catch { }
@@ -196,10 +188,8 @@ namespace Common.ffmpeg
 
 
                 MatchCollection mc2 = Regex.Matches(sr.ToLower(), @"duration:\s(\d\d:\d\d:\d\d)");
-                bool matched2 = mc2.Count > 0;
-                if (matched2)
+                if (mc2.Count > 0)
                 {
-
                     return ConvertToSecond(mc2[0].Groups[1].Value);
                 }
                 return 0;

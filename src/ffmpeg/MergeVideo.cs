@@ -113,7 +113,7 @@ namespace Common.ffmpeg
 
                 // length is converted from bytes to KB to match the "size=...kb" units reported by
                 // the converter; for example, 5,242,880 bytes gives 5120.
-                length = (long)(length / 1024);
+                length = length / 1024;
             }
         }
 
@@ -192,7 +192,7 @@ namespace Common.ffmpeg
             catch (Exception e)
             {
                 isComplete = isError = true;
-                errStr = e.Message.ToString();
+                errStr = e.Message;
                 return;
             }
         }
@@ -235,7 +235,7 @@ namespace Common.ffmpeg
             catch (Exception e)
             {
                 isComplete = isError = true;
-                errStr = e.Message.ToString();
+                errStr = e.Message;
                 return;
             }
         }
