@@ -16,7 +16,6 @@ namespace Common
         /// <returns></returns>
         public static string Encrypt_AES(string input)
         {
-            string result;
             byte[] inBytes = Encoding.UTF8.GetBytes(input);
             //----------------------------------->>
             byte[] saltBytes = Encoding.UTF8.GetBytes(DefaultSaltKeyString);
@@ -33,9 +32,7 @@ namespace Common
             cryptoStream.Write(inBytes, 0, inBytes.Length);
             cryptoStream.Close();
             byte[] outBytes = memoryStream.ToArray();
-            string output = Convert.ToBase64String(outBytes);
-            result = output;
-            return result;
+            return Convert.ToBase64String(outBytes);
         }
         /// <summary>
         /// Decrypt current string
@@ -66,8 +63,7 @@ namespace Common
                 cryptoStream.Write(inputBytes, 0, inputBytes.Length);
                 cryptoStream.Close();
                 byte[] outBytes = memoryStream.ToArray();
-                string output = Encoding.UTF8.GetString(outBytes, 0, outBytes.Length);
-                return output;
+                return Encoding.UTF8.GetString(outBytes, 0, outBytes.Length);
             }
             catch
             {

@@ -249,7 +249,6 @@ namespace Common
         {
             int i;
             int leap;
-            int temp;
             int offset;
             CheckChineseDateLimit(cy, cm, cd, leapMonthFlag);
             this._cYear = cy;
@@ -259,8 +258,7 @@ namespace Common
             offset = 0;
             for (i = 1900; i < cy; i++)
             {
-                temp = GetChineseYearDays(i);
-                offset += temp;
+                offset += GetChineseYearDays(i);
             }
             leap = GetChineseLeapMonth(cy);
             this._cIsLeapYear = leap != 0;
@@ -280,8 +278,7 @@ namespace Common
             {
                 for (i = 1; i < cm; i++)
                 {
-                    temp = GetChineseMonthDays(cy, i);
-                    offset += temp;
+                    offset += GetChineseMonthDays(cy, i);
                 }
                 if (cd > GetChineseMonthDays(cy, cm))
                 {
@@ -293,15 +290,13 @@ namespace Common
             {
                 for (i = 1; i < cm; i++)
                 {
-                    temp = GetChineseMonthDays(cy, i);
-                    offset += temp;
+                    offset += GetChineseMonthDays(cy, i);
                 }
                 // After the leap month, its length also lies between the start of the year and
                 // month cm, so it is added on top of the regular months.
                 if (cm > leap)
                 {
-                    temp = GetChineseLeapMonthDays(cy);
-                    offset += temp;
+                    offset += GetChineseLeapMonthDays(cy);
                     if (cd > GetChineseMonthDays(cy, cm))
                     {
                         throw new ChineseCalendarException("农历只支持1900-2050年，你输入的是");
@@ -314,8 +309,7 @@ namespace Common
                     // the day is checked against the leap month's length instead.
                     if (this.IsChineseLeapMonth)
                     {
-                        temp = GetChineseMonthDays(cy, cm);
-                        offset += temp;
+                        offset += GetChineseMonthDays(cy, cm);
                         if (cd > GetChineseLeapMonthDays(cy))
                         {
                             throw new ChineseCalendarException("农历只支持1900-2050年，你输入的是");
@@ -498,41 +492,41 @@ namespace Common
             {
                 return "";
             }
-            string empty = "";
+            string text = "";
             switch (c)
             {
                 case '0':
-                    empty = "零";
+                    text = "零";
                     break;
                 case '1':
-                    empty = "一";
+                    text = "一";
                     break;
                 case '2':
-                    empty = "二";
+                    text = "二";
                     break;
                 case '3':
-                    empty = "三";
+                    text = "三";
                     break;
                 case '4':
-                    empty = "四";
+                    text = "四";
                     break;
                 case '5':
-                    empty = "五";
+                    text = "五";
                     break;
                 case '6':
-                    empty = "六";
+                    text = "六";
                     break;
                 case '7':
-                    empty = "七";
+                    text = "七";
                     break;
                 case '8':
-                    empty = "八";
+                    text = "八";
                     break;
                 case '9':
-                    empty = "九";
+                    text = "九";
                     break;
             }
-            return empty;
+            return text;
         }
 
         ///
@@ -602,7 +596,7 @@ namespace Common
                     int firstDayOfWeek = ConvertDayOfWeek(firstDay.DayOfWeek);
                     // The number of days from the 1st through the first Saturday. A month starting
                     // on Wednesday (4) gives 7 - 4 + 1 = 4.
-                    int firstWeekDays = 7 - ConvertDayOfWeek(firstDay.DayOfWeek) + 1;
+                    int firstWeekDays = 7 - firstDayOfWeek + 1;
                     // If the wanted weekday falls before the 1st's weekday, its first occurrence
                     // is in the second calendar week. For example, a month starting on Wednesday
                     // has its 2nd Monday (day 2) on (2-1)*7 + 2 + 4 = 13.
@@ -720,47 +714,47 @@ namespace Common
         {
             get
             {
-                string empty = "";
+                string text = "";
                 DayOfWeek dayOfWeek = this.Date.DayOfWeek;
                 switch (dayOfWeek)
                 {
                     case DayOfWeek.Sunday:
                         {
-                            empty = "星期日";
+                            text = "星期日";
                             break;
                         }
                     case DayOfWeek.Monday:
                         {
-                            empty = "星期一";
+                            text = "星期一";
                             break;
                         }
                     case DayOfWeek.Tuesday:
                         {
-                            empty = "星期二";
+                            text = "星期二";
                             break;
                         }
                     case DayOfWeek.Wednesday:
                         {
-                            empty = "星期三";
+                            text = "星期三";
                             break;
                         }
                     case DayOfWeek.Thursday:
                         {
-                            empty = "星期四";
+                            text = "星期四";
                             break;
                         }
                     case DayOfWeek.Friday:
                         {
-                            empty = "星期五";
+                            text = "星期五";
                             break;
                         }
                     case DayOfWeek.Saturday:
                         {
-                            empty = "星期六";
+                            text = "星期六";
                             break;
                         }
                 }
-                return empty;
+                return text;
             }
         }
 

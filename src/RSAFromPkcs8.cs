@@ -50,8 +50,7 @@ namespace Common
         /// <returns>明文</returns>
         public static String DecryptData(String resData, string privateKey, string input_charset)
         {
-            byte[] data;
-            data = Convert.FromBase64String(resData);
+            byte[] data = Convert.FromBase64String(resData);
             int blockSize = 128; //为了兼容java的1024位公钥加密
             string temp = "";
             int iAry = 0;
@@ -77,14 +76,12 @@ namespace Common
 
         private static string RsaDecrypt(byte[] data, string privateKey, string input_charset)
         {
-            string result = "";
             RSACryptoServiceProvider rsa = DecodePemPrivateKey(privateKey);
             byte[] decrypted = rsa.Decrypt(data, false);
             Encoding encoding = Encoding.GetEncoding(input_charset);
             char[] charData = new char[encoding.GetCharCount(decrypted, 0, decrypted.Length)];
             encoding.GetChars(decrypted, 0, decrypted.Length, charData, 0);
-            result = new string(charData);
-            return result;
+            return new string(charData);
         }
 
         private static RSACryptoServiceProvider DecodePemPublicKey(string pemstr)
@@ -99,8 +96,7 @@ namespace Common
             byte[] pkcs8publickey = Convert.FromBase64String(key);
             if (pkcs8publickey != null)
             {
-                RSACryptoServiceProvider rsa = DecodeX509PublicKey(pkcs8publickey);
-                return rsa;
+                return DecodeX509PublicKey(pkcs8publickey);
             }
             return null;
         }
@@ -110,8 +106,7 @@ namespace Common
             byte[] pkcs8privatekey = Convert.FromBase64String(pemstr);
             if (pkcs8privatekey != null)
             {
-                RSACryptoServiceProvider rsa = DecodePrivateKeyInfo(pkcs8privatekey);
-                return rsa;
+                return DecodePrivateKeyInfo(pkcs8privatekey);
             }
             return null;
         }
