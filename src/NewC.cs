@@ -354,11 +354,11 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void KillProcess(string Name)
         {
-            System.Diagnostics.Process[] temp = System.Diagnostics.Process.GetProcesses();
+            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
 
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < processes.Length; i++)
             {
-                System.Diagnostics.Process aprocess = temp[i];
+                System.Diagnostics.Process aprocess = processes[i];
 
                 try
                 {
@@ -1018,22 +1018,22 @@ namespace Common
             {
                 TimeSpan timeSpan = new TimeSpan(0, 0, second);
                 string text = string.Empty;
-                bool flag = false;
+                bool hasLeadingPart = false;
                 if (timeSpan.Hours > 0)
                 {
-                    flag = true;
+                    hasLeadingPart = true;
                     text += timeSpan.Hours.ToString("00");
                 }
-                if (flag || timeSpan.Minutes > 0)
+                if (hasLeadingPart || timeSpan.Minutes > 0)
                 {
-                    if (flag)
+                    if (hasLeadingPart)
                     {
                         text += ":";
                     }
-                    flag = true;
+                    hasLeadingPart = true;
                     text += timeSpan.Minutes.ToString("00");
                 }
-                if (flag)
+                if (hasLeadingPart)
                 {
                     text += ":";
                 }
